@@ -1,0 +1,48 @@
+namespace PrivOffUpload {
+  using System;
+  using System.Xml.Serialization;
+  #region Enum
+  /// <summary>
+  /// Тип аутентификации прокси
+  /// </summary>
+  [Serializable]
+  [XmlType(Namespace = "http://ixviviaspb.ru/private/office/upload")]
+  public enum AuthProxyEnum
+  {
+    /// <summary>
+    /// Базовая
+    /// </summary>
+    Basic,
+
+    /// <summary>
+    /// Windows
+    /// </summary>
+    Windows
+  }
+
+  /// <summary>
+  /// Команды программы
+  /// </summary>
+  public enum Commands
+  {
+    /// <summary>
+    /// The XML serializer writes these members by name, so renaming one changes how it is written
+    /// and read.
+    /// </summary>
+    MakeSettings,
+    Upload,
+    Download,
+    SetMode,
+    FtpUpload,
+    SendSms,
+    DownloadPlatido,
+    UploadReceipt,
+    Payments,
+    Statuses,
+    /// <summary>
+    /// Undefined comes last, so adding a command before it moves its numeric value.
+    /// </summary>
+    Undefined
+  }
+  #endregion
+}
