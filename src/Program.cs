@@ -242,7 +242,13 @@ namespace PrivOffUpload
 
         static void ShowUsage()
         {
-            Console.WriteLine(@"
+            Console.WriteLine(Usage);
+        }
+
+        /// <summary>
+        /// Usage text: printed by ShowUsage and shown by the window.
+        /// </summary>
+        internal const string Usage = @"
 Программа отправки/приема данных программы «Квартал» в/из веб-приложения «Личный кабинет»
 PrivOffUpload.exe [команда [параметры команды]]
 Команда: makesettings <uploadurl> <downloadurl> <setmodeurl> <adminpwd>
@@ -347,7 +353,6 @@ PrivOffUpload.exe [команда [параметры команды]]
 		Параметры:
 			<file_ids>	- Полный путь к файлу со списком ид запросов. На одну строку файла - один ид запроса. 
                           Если файл находится в каталоге с программой, то можно указывать только имя
-");
-        }
+";
     }
 }

@@ -12,7 +12,7 @@ namespace PrivOffUpload.Kassa
 {
 	internal class HttpPayments : HttpRequest
 	{
-        public HttpPayments(bool isGroupMethod = false) : base(isGroupMethod ? EnumTypeRequest.KasseGroupPayments : EnumTypeRequest.KasseOnePayments, "") { }
+        public HttpPayments(bool isGroupMethod = false) : base(isGroupMethod ? EnumTypeRequest.PaymentsGroup : EnumTypeRequest.Payments, "") { }
 
 		public int TransactionId { get; private set; }
         public string ReqId { get; private set; }
