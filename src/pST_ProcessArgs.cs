@@ -33,12 +33,12 @@ namespace PrivOffUpload
 				switch (pParams[i])
 				{
 					case "uploadKurl":
-						if (pParams.Length < i + 1) return null;
+						if (pParams.Length <= i + 1) return null;
 						settings.UploadKUrl = pParams[i + 1];
 						i += 1;
 						break;
 					case "timeout":
-						if (pParams.Length < i + 1) return null;
+						if (pParams.Length <= i + 1) return null;
 						int timeout;
 						if (Int32.TryParse(pParams[i + 1], out timeout))
 						{
@@ -47,12 +47,12 @@ namespace PrivOffUpload
 						}
 						break;
 					case "platido":
-						if (pParams.Length < i + 1) return null;
+						if (pParams.Length <= i + 1) return null;
 						settings.DownloadPlatidoUrl = pParams[i + 1];
 						i += 1;
 						break;
 					case "-s":
-						if (pParams.Length < i + 4) return null;
+						if (pParams.Length <= i + 4) return null;
 						settings.SmsSettings = new SmsSettingsType
 							{
 								SmsUrl = pParams[i + 1],
@@ -63,7 +63,7 @@ namespace PrivOffUpload
 						i += 4;
 						break;
 					case "-f":
-						if (pParams.Length < i + 2) return null;
+						if (pParams.Length <= i + 2) return null;
 						var userInfo = ((pParams.Length > i + 3) && (pParams[i + 3] != "-p") && (pParams[i + 3] != "-ka"));
 						settings.FtpSettings = new FtpSettingsType
 							{
@@ -75,17 +75,17 @@ namespace PrivOffUpload
 						i += (userInfo ? 4 : 2);
 						break;
 					case "-ka":
-						if (pParams.Length < i + 2) return null;
+						if (pParams.Length <= i + 2) return null;
 						settings.KassaApi = new KassaApiType
 							{
 								ApiUrl = pParams[i + 1],
 								Token = pParams[i + 2]
 							};
 						i += 3;
-						if (pParams[i] != "-p")
+						if (i < pParams.Length && pParams[i] != "-p")
 						{
 							settings.KassaApi.GroupUrl = pParams[i++];
-							if (pParams[i] != "-p")
+							if (i < pParams.Length && pParams[i] != "-p")
 							{
 								settings.KassaApi.GroupToken = pParams[i++];
 							}
@@ -95,7 +95,7 @@ namespace PrivOffUpload
 
 					case "-p":
 						int port;
-						if ((pParams.Length < i + 2) || (!Int32.TryParse(pParams[i + 2], out port))) return null;
+						if ((pParams.Length <= i + 2) || (!Int32.TryParse(pParams[i + 2], out port))) return null;
 						settings.Proxy = new ProxySettingsType
 							{
 								ProxyServer = pParams[i + 1],
