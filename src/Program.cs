@@ -136,8 +136,9 @@ namespace PrivOffUpload
                             ShowUsage();
                             return (-1);
                         }
-                        // The file path is passed both to the constructor and to SendFile.
-                        FtpUploadFile fufUpload = new FtpUploadFile(args[1]);
+                        // The constructor takes the file's name for the remote name; SendFile reads
+                        // the file from its path.
+                        FtpUploadFile fufUpload = new FtpUploadFile(Path.GetFileName(args[1]));
                         if (!fufUpload.SendFile(args[1], true))
                             return (-2);
                         break;
