@@ -15,7 +15,7 @@ namespace PrivOffUpload.Kassa
 			try
 			{
 				if (File.Exists("transaction.ids")) File.Delete("transaction.ids");
-				if (File.Exists("request.ids")) File.Delete("request.ids");
+				if (File.Exists("result.ids")) File.Delete("result.ids");
 				var serializer = new XmlSerializer(typeof(Payments));
 				var resolver = new XmlUrlResolver { Credentials = CredentialCache.DefaultCredentials };
 				var settings = new XmlReaderSettings { XmlResolver = resolver, ValidationType = ValidationType.Schema };
