@@ -134,9 +134,8 @@ namespace PrivOffUpload.ePochta {
       try {
         // Формирование запроса
         foreach (var param in RequestParams) {
-          // Values are written without URL encoding, so the posted body and the hashed values stay
-          // byte-for-byte the same; a value containing '&' or '=' would split the form field.
-          strParams.AppendFormat("{0}={1}&", param.Key, param.Value);
+          // Values are URL-encoded in the body; the checksum is computed over the plain values.
+          strParams.AppendFormat("{0}={1}&", param.Key, Uri.EscapeDataString(param.Value));
         }
 
         // The checksum is computed over the values only, concatenated in key order because
