@@ -12,6 +12,7 @@ namespace PrivOffUpload
         {
             InitializeComponent();
             txtUsage.Lines = Program.Usage.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            txtUsage.Select(0, 0);
         }
     }
 }
