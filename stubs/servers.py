@@ -160,7 +160,7 @@ class Handler(BaseHTTPRequestHandler):
             return self.answer(200, {'error': 'wrong public key', 'code': 2})
         if form.get('sum') != hashlib.md5((values + opts.sms_private).encode('utf-8')).hexdigest():
             return self.answer(200, {'error': 'wrong checksum', 'code': 3})
-        folder = os.path.dirname(self.data('sms', 'x'))
+        folder = self.data('sms', '')
         sms_id = len(os.listdir(folder)) + 1
         with open(os.path.join(folder, f'{sms_id}.json'), 'w', encoding='utf-8') as f:
             json.dump({'sender': form.get('sender'), 'text': form.get('text'), 'phones': form.get('phones'),
