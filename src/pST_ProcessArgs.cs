@@ -65,6 +65,7 @@ namespace PrivOffUpload
 					case "-f":
 						if (pParams.Length <= i + 2) return null;
 						var userInfo = ((pParams.Length > i + 3) && (pParams[i + 3] != "-p") && (pParams[i + 3] != "-ka"));
+						if (userInfo && (pParams.Length <= i + 4)) return null;
 						settings.FtpSettings = new FtpSettingsType
 							{
 								Url = pParams[i + 1],

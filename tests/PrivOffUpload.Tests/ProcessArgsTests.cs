@@ -18,6 +18,7 @@ namespace PrivOffUpload.Tests
         [InlineData("platido")]
         [InlineData("-s http://h/sms private public")]
         [InlineData("-f ftp://h")]
+        [InlineData("-f ftp://h 1 user")]
         [InlineData("-ka http://h/kassa")]
         [InlineData("-p proxy")]
         [InlineData("-p proxy port")]
