@@ -38,9 +38,10 @@ namespace PrivOffUpload
             }
 
             var serializer = new XmlSerializer(typeof(Settings));
-            var stream = new FileStream(settingsFile, FileMode.CreateNew);
-            serializer.Serialize(stream, pSettings);
-            stream.Close();
+            using (var stream = new FileStream(settingsFile, FileMode.CreateNew))
+            {
+                serializer.Serialize(stream, pSettings);
+            }
         }
 
 
@@ -59,11 +60,10 @@ namespace PrivOffUpload
                 XmlResolver = resolver
             };
 
-            var reader = XmlReader.Create(Path.Combine(Application.StartupPath, "PrivOffUpload.xml"), settings);
-            var result = (Settings)serializer.Deserialize(reader);
-            reader.Close();
-
-            return result;
+            using (var reader = XmlReader.Create(Path.Combine(Application.StartupPath, "PrivOffUpload.xml"), settings))
+            {
+                return (Settings)serializer.Deserialize(reader);
+            }
         }
 
         public SendSms LoadSmsParams(string pFilePath)
@@ -78,11 +78,10 @@ namespace PrivOffUpload
                 XmlResolver = resolver
             };
 
-            var reader = XmlReader.Create(pFilePath, settings);
-            var result = (SendSms)serializer.Deserialize(reader);
-            reader.Close();
-
-            return result;
+            using (var reader = XmlReader.Create(pFilePath, settings))
+            {
+                return (SendSms)serializer.Deserialize(reader);
+            }
         }
 
         public string GetErrorMessage(Exception pException)
@@ -300,22 +299,24 @@ namespace PrivOffUpload
                 // слушаем запрос
                 var hwr = (HttpWebRequest)Request;
 
-                var hwrResponse = (HttpWebResponse)hwr.GetResponse();
-
-                if (hwrResponse.ContentLength == 0)
+                string response;
+                using (var hwrResponse = (HttpWebResponse)hwr.GetResponse())
                 {
-                    throw new Exception("Ошибка отправки файла\r\nВозможно указан неправильный пароль администратора");
+                    if (hwrResponse.ContentLength == 0)
+                    {
+                        throw new Exception("Ошибка отправки файла\r\nВозможно указан неправильный пароль администратора");
+                    }
+
+                    var stream = hwrResponse.GetResponseStream();
+                    if (stream == null) throw new Exception("Ошибка отправки файла\r\nВозможно указан неправильный адрес");
+
+                    var receiveStream = new StreamReader(stream, true);
+
+                    response = receiveStream.ReadToEnd();
+
+                    receiveStream.Close();
+                    hwrResponse.Close();
                 }
-
-                var stream = hwrResponse.GetResponseStream();
-                if (stream == null) throw new Exception("Ошибка отправки файла\r\nВозможно указан неправильный адрес");
-
-                var receiveStream = new StreamReader(stream, true);
-
-                var response = receiveStream.ReadToEnd();
-
-                receiveStream.Close();
-                hwrResponse.Close();
 
                 if (_uploadK)
                 {
@@ -365,18 +366,17 @@ namespace PrivOffUpload
         {
             try
             {
-                //Задаем общую длину загружаемых данных
-                var sr = new StreamReader(pFilePath);
-                var data = Encoding.UTF8.GetBytes(sr.ReadToEnd());
-                sr.Close();
+                //Задаем общую длину загружаемых данных (байты файла без перекодировки)
+                var data = File.ReadAllBytes(pFilePath);
 
                 Request.ContentLength = data.Length;
-                Request.Timeout = 300000;
+                Request.Timeout = Settings.Timeout ?? 300000;
 
                 //Записываем данные в поток запроса
-                var stream = Request.GetRequestStream();
-                stream.Write(data, 0, data.Length);
-                stream.Close();
+                using (var stream = Request.GetRequestStream())
+                {
+                    stream.Write(data, 0, data.Length);
+                }
 
                 //Получаем ответ
                 var response = (FtpWebResponse)Request.GetResponse();
@@ -415,8 +415,8 @@ namespace PrivOffUpload
                 // формируем строку {0,1}
                 var sb = new StringBuilder();
                 sb.AppendFormat("pwd={0}&tsg={1}&mode={2}",
-                    pSingleton<pST_Crypto>.Instance.Decrypt(Settings.AdminPwd, false), pTsgCode,
-                    pMode);
+                    Uri.EscapeDataString(pSingleton<pST_Crypto>.Instance.Decrypt(Settings.AdminPwd, false)),
+                    Uri.EscapeDataString(pTsgCode), pMode);
 
                 var postBytes = Encoding.UTF8.GetBytes(sb.ToString());
 
@@ -424,25 +424,29 @@ namespace PrivOffUpload
                 Request.ContentLength = postBytes.Length;
 
                 // пишем строку в запрос
-                Stream requestStream = Request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
-
-                // слушаем запрос
-                var hwr = (HttpWebResponse)Request.GetResponse();
-
-                if (hwr.ContentLength == 0)
+                using (Stream requestStream = Request.GetRequestStream())
                 {
-                    throw new Exception("Ошибка установки режима\r\nВозможно указан неправильный пароль администратора");
+                    requestStream.Write(postBytes, 0, postBytes.Length);
                 }
 
-                var stream = hwr.GetResponseStream();
-                if (stream == null) throw new Exception("Ошибка установки режима\r\nВозможно указан неправильный адрес");
+                // слушаем запрос
+                string response;
+                using (var hwr = (HttpWebResponse)Request.GetResponse())
+                {
+                    if (hwr.ContentLength == 0)
+                    {
+                        throw new Exception("Ошибка установки режима\r\nВозможно указан неправильный пароль администратора");
+                    }
 
-                var receiveStream = new StreamReader(stream, true);
+                    var stream = hwr.GetResponseStream();
+                    if (stream == null) throw new Exception("Ошибка установки режима\r\nВозможно указан неправильный адрес");
 
-                var response = receiveStream.ReadToEnd();
-                receiveStream.Close();
-                hwr.Close();
+                    var receiveStream = new StreamReader(stream, true);
+
+                    response = receiveStream.ReadToEnd();
+                    receiveStream.Close();
+                    hwr.Close();
+                }
 
                 int res;
                 if (int.TryParse(response, out res))
@@ -485,8 +489,8 @@ namespace PrivOffUpload
             {
                 // формируем строку {0,1}
                 var sb = new StringBuilder();
-                sb.AppendFormat("pwd={0}&tsg={1}", pSingleton<pST_Crypto>.Instance.Decrypt(Settings.AdminPwd, false),
-                    pTsgCode);
+                sb.AppendFormat("pwd={0}&tsg={1}", Uri.EscapeDataString(pSingleton<pST_Crypto>.Instance.Decrypt(Settings.AdminPwd, false)),
+                    Uri.EscapeDataString(pTsgCode));
 
                 var postBytes = Encoding.UTF8.GetBytes(sb.ToString());
 
@@ -494,45 +498,46 @@ namespace PrivOffUpload
                 Request.ContentLength = postBytes.Length;
 
                 // пишем строку в запрос
-                Stream requestStream = Request.GetRequestStream();
-                requestStream.Write(postBytes, 0, postBytes.Length);
+                using (Stream requestStream = Request.GetRequestStream())
+                {
+                    requestStream.Write(postBytes, 0, postBytes.Length);
+                }
 
                 // слушаем запрос
-                var hwr = (HttpWebResponse)Request.GetResponse();
-
-                if (hwr.ContentLength == 0)
+                using (var hwr = (HttpWebResponse)Request.GetResponse())
                 {
-                    throw new Exception("Ошибка приема файла\r\nВозможно указан неправильный пароль администратора");
+                    if (hwr.ContentLength == 0)
+                    {
+                        throw new Exception("Ошибка приема файла\r\nВозможно указан неправильный пароль администратора");
+                    }
+
+                    string fileName;
+                    if (string.IsNullOrEmpty(pFileName))
+                    {
+                        fileName = hwr.GetResponseHeader("Content-Disposition");
+                        fileName = Path.GetFileName(fileName.Substring(fileName.IndexOf("=", StringComparison.Ordinal) + 1));
+                    }
+                    else
+                    {
+                        fileName = pFileName;
+                    }
+
+                    // если все же не заполнен
+                    if (string.IsNullOrEmpty(fileName))
+                    {
+                        fileName = pTsgCode + DateTime.Now.ToString("yyyy-MM-ddTHH-mm-ss") + ".txt";
+                    }
+
+                    var stream = hwr.GetResponseStream();
+                    if (stream == null) throw new Exception("Ошибка приема файла\r\nВозможно указан неправильный адрес");
+
+                    // файл сохраняется байт в байт, без перекодировки
+                    using (var fileStream = File.Create(Path.Combine(pPath, fileName)))
+                    {
+                        stream.CopyTo(fileStream);
+                    }
+                    hwr.Close();
                 }
-
-                string fileName;
-                if (string.IsNullOrEmpty(pFileName))
-                {
-                    fileName = hwr.GetResponseHeader("Content-Disposition");
-                    fileName = Path.GetFileName(fileName.Substring(fileName.IndexOf("=", StringComparison.Ordinal) + 1));
-                }
-                else
-                {
-                    fileName = pFileName;
-                }
-
-                // если все же не заполнен
-                if (string.IsNullOrEmpty(fileName))
-                {
-                    fileName = pTsgCode + DateTime.Now.ToString("yyyy-MM-ddTHH-mm-ss") + ".txt";
-                }
-
-                var stream = hwr.GetResponseStream();
-                if (stream == null) throw new Exception("Ошибка приема файла\r\nВозможно указан неправильный адрес");
-
-                var receiveStream = new StreamReader(stream, true);
-
-                var fileStream = new StreamWriter(Path.Combine(pPath, fileName), false, receiveStream.CurrentEncoding);
-                fileStream.Write(receiveStream.ReadToEnd());
-
-                fileStream.Close();
-                receiveStream.Close();
-                hwr.Close();
             }
             catch (Exception ex)
             {
@@ -547,9 +552,12 @@ namespace PrivOffUpload
 
     internal class HttpDownloadPlatidoFile : HttpRequest
     {
+        private readonly string _tsgCode;
+
         public HttpDownloadPlatidoFile(string tsgCode)
             : base(EnumTypeRequest.DownloadPlatidoRequest, tsgCode)
         {
+            _tsgCode = tsgCode;
         }
 
         public bool ReceiveFile(string pPath, string pFileName = null)
@@ -558,35 +566,40 @@ namespace PrivOffUpload
             try
             {
                 // слушаем запрос
-                var hwr = (HttpWebResponse)Request.GetResponse();
-
-                if (hwr.ContentLength == 0)
+                using (var hwr = (HttpWebResponse)Request.GetResponse())
                 {
-                    throw new Exception("Ошибка приема файла\r\nВозможно указан неправильный пароль администратора");
+                    if (hwr.ContentLength == 0)
+                    {
+                        throw new Exception("Ошибка приема файла\r\nВозможно указан неправильный пароль администратора");
+                    }
+
+                    string fileName;
+                    if (string.IsNullOrEmpty(pFileName))
+                    {
+                        fileName = hwr.GetResponseHeader("Content-Disposition");
+                        fileName = Path.GetFileName(fileName.Substring(fileName.IndexOf("=", StringComparison.Ordinal) + 1));
+                    }
+                    else
+                    {
+                        fileName = pFileName;
+                    }
+
+                    // если все же не заполнен
+                    if (string.IsNullOrEmpty(fileName))
+                    {
+                        fileName = _tsgCode + DateTime.Now.ToString("yyyy-MM-ddTHH-mm-ss") + ".xml";
+                    }
+
+                    var stream = hwr.GetResponseStream();
+                    if (stream == null) throw new Exception("Ошибка приема файла\r\nВозможно указан неправильный адрес");
+
+                    // файл сохраняется байт в байт, без перекодировки
+                    using (var fileStream = File.Create(Path.Combine(pPath, fileName)))
+                    {
+                        stream.CopyTo(fileStream);
+                    }
+                    hwr.Close();
                 }
-
-                string fileName;
-                if (string.IsNullOrEmpty(pFileName))
-                {
-                    fileName = hwr.GetResponseHeader("Content-Disposition");
-                    fileName = Path.GetFileName(fileName.Substring(fileName.IndexOf("=", StringComparison.Ordinal) + 1));
-                }
-                else
-                {
-                    fileName = pFileName;
-                }
-
-                var stream = hwr.GetResponseStream();
-                if (stream == null) throw new Exception("Ошибка приема файла\r\nВозможно указан неправильный адрес");
-
-                var receiveStream = new StreamReader(stream, true);
-
-                var fileStream = new StreamWriter(Path.Combine(pPath, fileName), false, receiveStream.CurrentEncoding);
-                fileStream.Write(receiveStream.ReadToEnd());
-
-                fileStream.Close();
-                receiveStream.Close();
-                hwr.Close();
             }
             catch (Exception ex)
             {

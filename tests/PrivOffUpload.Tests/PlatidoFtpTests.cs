@@ -23,12 +23,14 @@ namespace PrivOffUpload.Tests
         {
             var folder = Directory.CreateDirectory(Path.Combine(Dir, "ftp")).FullName;
             var port = StartServer($"-w -d \"{folder}\" -u fuser -P fpwd", "pyftpdlib");
-            var file = Write("s001.txt", "100;12,50\n");
+            var file = Path.Combine(Dir, "s001.txt");
+            var bytes = new byte[] { 0xEF, 0xBB, 0xBF, 0xCB, 0xF1, (byte)';', 0x00, 0xFF, (byte)'\n' };
+            File.WriteAllBytes(file, bytes);
             void MakeSettings(string pPwd) => Assert.Equal(0, Exe("makesettings", "http://h/u", "http://h/d", "http://h/s",
                 "pwd", "-f", $"ftp://127.0.0.1:{port}", "1", "fuser", pPwd).Code);
             MakeSettings("fpwd");
             Assert.Equal(0, Exe("ftpupload", file).Code);
-            Assert.Equal("100;12,50\n", File.ReadAllText(Path.Combine(folder, "s001.txt")));
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(folder, "s001.txt")));
             Assert.Contains("uploaded", Text("PrivOffUpload.result"));
 
             MakeSettings("wrong");

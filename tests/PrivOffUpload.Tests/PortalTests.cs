@@ -7,13 +7,14 @@ namespace PrivOffUpload.Tests
     /// <summary>upload, uploadK, download and setmode against stubs/servers.py as the web portal.</summary>
     public class PortalTests : ExeTest
     {
+        private const string AdminPwd = "se&cr+et=1%";
         private readonly string _data;
         private readonly int _port;
 
         public PortalTests()
         {
             _data = Path.Combine(Dir, "portal");
-            _port = StartServer($"--data \"{_data}\" --admin-pwd secret --proxy-user puser --proxy-pwd ppwd");
+            _port = StartServer($"--data \"{_data}\" --admin-pwd \"{AdminPwd}\" --proxy-user puser --proxy-pwd ppwd");
         }
 
         private void MakeSettings(string pAdminPwd, string pHost = "127.0.0.1", params string[] pOptions)
@@ -34,7 +35,7 @@ namespace PrivOffUpload.Tests
         {
             var first = Write("s001.txt", "л/с;сумма\r\n100;12,50\r\n\r\n");
             Write("s002.txt", "200;7\n300;8\n");
-            MakeSettings("secret");
+            MakeSettings(AdminPwd);
             var sums = Upload("s001.txt").Zip(Upload("s002.txt"), (a, b) => a + b).ToArray();
             Assert.Equal(sums, Upload(first, "s002.txt"));
             Assert.Equal(File.ReadAllBytes(first), File.ReadAllBytes(Path.Combine(_data, "s001.txt")));
@@ -50,7 +51,7 @@ namespace PrivOffUpload.Tests
         {
             Write("k001.txt", "receipt 1");
             Write("k002.txt", "receipt 2");
-            MakeSettings("secret");
+            MakeSettings(AdminPwd);
             Assert.Equal(0, Exe("uploadK", "k001.txt", "k002.txt").Code);
             Assert.Equal("0", Text("PrivOffUpload.result"));
             Assert.Equal("receipt 2", File.ReadAllText(Path.Combine(_data, "k002.txt")));
@@ -59,11 +60,12 @@ namespace PrivOffUpload.Tests
         [Fact]
         public void DownloadReceivesTheCodesFile()
         {
-            Write("s003.txt", "строка 1\nстрока 2\n");
-            MakeSettings("secret");
+            var bytes = new byte[] { 0xF1, 0xF2, 0xF0, 0xEE, 0xEA, 0xE0, (byte)'\n', 0xFF };
+            File.WriteAllBytes(Path.Combine(Dir, "s003.txt"), bytes);
+            MakeSettings(AdminPwd);
             Upload("s003.txt");
             Assert.Equal(0, Exe("download", "s003", "out.txt").Code);
-            Assert.Equal("строка 1\nстрока 2", Text("out.txt"));
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(Dir, "out.txt")));
             Assert.Equal(254, Exe("download", "s404", "none.txt").Code);
         }
 
@@ -71,7 +73,7 @@ namespace PrivOffUpload.Tests
         public void SetModeRecordsTheModeOfAHeldCode()
         {
             Write("s005.txt", "data");
-            MakeSettings("secret");
+            MakeSettings(AdminPwd);
             Upload("s005.txt");
             Assert.Equal(0, Exe("setmode", "s005", "3").Code);
             Assert.Equal("3", File.ReadAllText(Path.Combine(_data, "modes", "s005")));
@@ -82,11 +84,11 @@ namespace PrivOffUpload.Tests
         public void UploadGoesThroughTheProxyWithBasicCredentials()
         {
             Write("s001.txt", "through the proxy");
-            MakeSettings("secret", "portal.invalid", "-p", "127.0.0.1", _port.ToString(), "0", "puser", "ppwd");
+            MakeSettings(AdminPwd, "portal.invalid", "-p", "127.0.0.1", _port.ToString(), "0", "puser", "ppwd");
             Upload("s001.txt");
             Assert.Equal("through the proxy", File.ReadAllText(Path.Combine(_data, "s001.txt")));
 
-            MakeSettings("secret", "portal.invalid", "-p", "127.0.0.1", _port.ToString(), "0", "puser", "wrong");
+            MakeSettings(AdminPwd, "portal.invalid", "-p", "127.0.0.1", _port.ToString(), "0", "puser", "wrong");
             Assert.Equal(254, Exe("upload", "s001.txt").Code);
         }
     }
