@@ -147,22 +147,25 @@ namespace PrivOffUpload.ePochta {
         // Отправка запроса
         _request.ContentType = "application/x-www-form-urlencoded";
         _request.ContentLength = data.Length;
-        _request.GetRequestStream().Write(data, 0, data.Length);
+        using (var requestStream = _request.GetRequestStream()) {
+          requestStream.Write(data, 0, data.Length);
+        }
 
         // Обработка ответа
-        var response = (HttpWebResponse) _request.GetResponse();
-        var stream = response.GetResponseStream();
-        if (stream == null)
-          throw new Exception(@"Ошибка работы с СМС шлюзом
+        using (var response = (HttpWebResponse) _request.GetResponse()) {
+          var stream = response.GetResponseStream();
+          if (stream == null)
+            throw new Exception(@"Ошибка работы с СМС шлюзом
 Возможно указан неправильный адрес");
-        var reader = new StreamReader(stream, true);
-        var strResponse = reader.ReadToEnd();
+          var reader = new StreamReader(stream, true);
+          var strResponse = reader.ReadToEnd();
 
-        // Очистка буферов
-        reader.Close();
-        response.Close();
+          // Очистка буферов
+          reader.Close();
+          response.Close();
 
-        return strResponse;
+          return strResponse;
+        }
       } catch (Exception exception) {
         // The wrapping message contains the whole request body, including the public key and the
         // checksum.
