@@ -65,21 +65,24 @@ namespace PrivOffUpload.Kassa
                 ReqId = postData.requestId;
 				var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(postData));
 				Request.ContentLength = data.Length;
-                Request.Timeout = 300000;
-				var requestStream = Request.GetRequestStream();
-				requestStream.Write(data, 0, data.Length);
-				requestStream.Close();
+                Request.Timeout = Settings.Timeout ?? 300000;
+				using (var requestStream = Request.GetRequestStream())
+				{
+					requestStream.Write(data, 0, data.Length);
+				}
 
-				var response = Request.GetResponse();
-				var responseStream = response.GetResponseStream();
-				if (responseStream == null) throw new Exception("Ошибка приема транзакции\r\nВозможно указан неправильный адрес");
-				var reader = new StreamReader(responseStream, true);
+				using (var response = Request.GetResponse())
+				{
+					var responseStream = response.GetResponseStream();
+					if (responseStream == null) throw new Exception("Ошибка приема транзакции\r\nВозможно указан неправильный адрес");
+					var reader = new StreamReader(responseStream, true);
 
-				var result = JsonConvert.DeserializeObject<PayResponse>(reader.ReadToEnd());
-				TransactionId = result.transaction_id;
+					var result = JsonConvert.DeserializeObject<PayResponse>(reader.ReadToEnd());
+					TransactionId = result.transaction_id;
 
-				reader.Close();
-				response.Close();
+					reader.Close();
+					response.Close();
+				}
 			}
 			catch (Exception ex)
 			{
@@ -114,21 +117,24 @@ namespace PrivOffUpload.Kassa
 
 				var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(postData));
 				Request.ContentLength = data.Length;
-				Request.Timeout = 300000;
-				var requestStream = Request.GetRequestStream();
-				requestStream.Write(data, 0, data.Length);
-				requestStream.Close();
+				Request.Timeout = Settings.Timeout ?? 300000;
+				using (var requestStream = Request.GetRequestStream())
+				{
+					requestStream.Write(data, 0, data.Length);
+				}
 
-				var response = Request.GetResponse();
-				var responseStream = response.GetResponseStream();
-				if (responseStream == null) throw new Exception("Ошибка приема транзакции\r\nВозможно указан неправильный адрес");
-				var reader = new StreamReader(responseStream, true);
+				using (var response = Request.GetResponse())
+				{
+					var responseStream = response.GetResponseStream();
+					if (responseStream == null) throw new Exception("Ошибка приема транзакции\r\nВозможно указан неправильный адрес");
+					var reader = new StreamReader(responseStream, true);
 
-				var result = JsonConvert.DeserializeObject<StatusPaymentJson>(reader.ReadToEnd());
+					var result = JsonConvert.DeserializeObject<StatusPaymentJson>(reader.ReadToEnd());
 
-				reader.Close();
-				response.Close();
-                return result;
+					reader.Close();
+					response.Close();
+					return result;
+				}
 			}
 			catch (Exception ex)
 			{

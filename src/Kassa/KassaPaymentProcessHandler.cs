@@ -21,26 +21,32 @@ namespace PrivOffUpload.Kassa
 				var settings = new XmlReaderSettings { XmlResolver = resolver, ValidationType = ValidationType.Schema };
 				var transactionIds = new List<int>();
                 var requestIds = new List<string>();
-				var xmlFile = XmlReader.Create(pFilePath, settings);
-				var payInfo = (Payments)serializer.Deserialize(xmlFile);
-				xmlFile.Close();
+				Payments payInfo;
+				using (var xmlFile = XmlReader.Create(pFilePath, settings))
+				{
+					payInfo = (Payments)serializer.Deserialize(xmlFile);
+				}
 				var docItems = payInfo.DocItems.ToList();
                 DateTime frmtDate;
                 
                 if (DateTime.TryParse(payInfo.DatePayment, out frmtDate))
                 {
                     var payDate = frmtDate.ToString("dd.MM.yyyy");
+                    var sent = true;
 
 				    foreach (var payInfoType in payInfo.Payments1)
 				    {
 					    var request = new HttpPayments(true);
 					    if (!request.SendPayments(payInfoType, payInfo.method.ToString(), payDate, docItems))
 					    {
-						    return false;
+						    sent = false;
+						    break;
 					    }
 					    transactionIds.Add(request.TransactionId);
                         requestIds.Add(request.ReqId);
 				    }
+				    // ид уже отправленных платежей записываются и при ошибке следующего
+				    if (!sent && transactionIds.Count == 0) return false;
 
 				    using (var writer = new StreamWriter("transaction.ids", false, System.Text.Encoding.Default))
 				    {
@@ -50,6 +56,11 @@ namespace PrivOffUpload.Kassa
 				    {
 					    writer.Write(string.Join(Environment.NewLine, requestIds.AsEnumerable()));
 				    }
+				    if (!sent) return false;
+                }
+                else
+                {
+                    throw new Exception($"Неверная дата платежа: {payInfo.DatePayment}");
                 }
 			}
 			catch (Exception ex)

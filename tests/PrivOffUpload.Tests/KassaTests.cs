@@ -71,6 +71,20 @@ namespace PrivOffUpload.Tests
         }
 
         [Fact]
+        public void AFailedPaymentKeepsTheIdsOfTheSentOnesAndABadDateFails()
+        {
+            MakeSettings("tok");
+            Write("part.xml", Text("pay.xml").Replace(@"<Qty DocId=""2"" Price=""10000"">1</Qty>", ""));
+            Assert.Equal(254, Exe("payments", "part.xml").Code);
+            Assert.Equal("1", Text("transaction.ids"));
+            Assert.Single(Lines(Text("result.ids")));
+
+            Write("date.xml", Text("pay.xml").Replace("2026-12-13", "2026-13-13"));
+            Assert.Equal(254, Exe("payments", "date.xml").Code);
+            Assert.False(File.Exists(Path.Combine(Dir, "transaction.ids")));
+        }
+
+        [Fact]
         public void StatusesTellsCompletedChecksAndErrors()
         {
             MakeSettings("tok");
