@@ -26,8 +26,7 @@ namespace PrivOffUpload {
   public enum Commands
   {
     /// <summary>
-    /// The XML serializer writes these members by name, so renaming one changes how it is written
-    /// and read.
+    /// The order follows pST_ProcessArgs._commands: a command's index there is its value here.
     /// </summary>
     MakeSettings,
     Upload,
