@@ -21,14 +21,14 @@ namespace PrivOffUpload {
         {
             public static S CreatorInstance
             {
-                get { return RopInstance; }
+                get { return _instance; }
             }
 
             public pSingletonCreator()
             {
             }
 
-            private static readonly S RopInstance = new S();
+            private static readonly S _instance = new S();
         }
     }
 }
