@@ -297,10 +297,8 @@ namespace PrivOffUpload
 
 
                 // слушаем запрос
-                var hwr = (HttpWebRequest)Request;
-
                 string response;
-                using (var hwrResponse = (HttpWebResponse)hwr.GetResponse())
+                using (var hwrResponse = (HttpWebResponse)Request.GetResponse())
                 {
                     if (hwrResponse.ContentLength == 0)
                     {
