@@ -150,13 +150,13 @@ namespace PrivOffUpload
 
         #endregion
 
-                protected WebRequest Request
+        protected WebRequest Request
         {
             get;
             private set;
         }
 
-                protected Settings Settings
+        protected Settings Settings
         {
             get;
             private set;
