@@ -368,7 +368,6 @@ namespace PrivOffUpload
                 var data = File.ReadAllBytes(pFilePath);
 
                 Request.ContentLength = data.Length;
-                Request.Timeout = Settings.Timeout ?? 300000;
 
                 //Записываем данные в поток запроса
                 using (var stream = Request.GetRequestStream())

@@ -65,7 +65,6 @@ namespace PrivOffUpload.Kassa
                 ReqId = postData.requestId;
 				var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(postData));
 				Request.ContentLength = data.Length;
-                Request.Timeout = Settings.Timeout ?? 300000;
 				using (var requestStream = Request.GetRequestStream())
 				{
 					requestStream.Write(data, 0, data.Length);
@@ -117,7 +116,6 @@ namespace PrivOffUpload.Kassa
 
 				var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(postData));
 				Request.ContentLength = data.Length;
-				Request.Timeout = Settings.Timeout ?? 300000;
 				using (var requestStream = Request.GetRequestStream())
 				{
 					requestStream.Write(data, 0, data.Length);
