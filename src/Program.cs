@@ -207,11 +207,11 @@ namespace PrivOffUpload
                             return (-1);
                         }
 
-                        HttpPaymentsHandler kassaMonitor = new HttpPaymentsHandler();
+                        HttpPaymentsHandler paymentsHandler = new HttpPaymentsHandler();
                         // Resolved against the current directory, matching the usage text that
                         // bare names are allowed.
                         string docFile = Path.GetFullPath(args[1]);
-                        if (!kassaMonitor.ProcessPayments(docFile))
+                        if (!paymentsHandler.ProcessPayments(docFile))
                         {
                             return (-2);
                         }
